@@ -215,7 +215,7 @@ public class AIBehaviour : CallbackHandler {
                         DoAction();
                     }
                     // A pickup that has gone from its cell ends the trip early.
-                    if (action == Action.Collect && ArenaManager.Instance().GetGridComponent(targetPos) != ArenaManager.GridComponent.Powerup) {
+                    if (action == Action.Collect && ArenaManager.Instance().GetGridComponent(targetPos) != ArenaManager.GridComponent.PowerUp) {
                         state = State.Idle;
                     }
                     if (aiManager.IsPathBlocked(transform.position, path.vectorPath, currentWaypoint)) {

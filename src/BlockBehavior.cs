@@ -58,11 +58,7 @@ public class BlockBehavior : MonoBehaviour
         // physics time.
         if (fallTimer.Update(Time.deltaTime))
         {
-            if (!isUnbreakable)
-            {
-                // Unbreakable blocks record their cell from Callback instead.
-                ArenaManager.Instance().SetGridComponent(transform.position, ArenaManager.GridComponent.Block);
-            }
+            ArenaManager.Instance().SetGridComponent(transform.position, isUnbreakable ? ArenaManager.GridComponent.BlockUnbreakable : ArenaManager.GridComponent.Block);
             Destroy(mBlockMarker);
             gameObject.layer = LayerMask.NameToLayer("Blocks");
             // Destroy takes effect only at the end of the frame, so the trigger is disabled first
@@ -85,6 +81,8 @@ public class BlockBehavior : MonoBehaviour
         particles.transform.position = transform.position;
         particles.Emit(20);
         collider.enabled = false;
+        // The cell is freed first, so that a dropped power-up's cell reads as one.
+        RemoveBlock();
 
         if (canDropPowerup && ArenaManager.Instance().powerupDict.ContainsKey(powerup))
         {
@@ -93,13 +91,11 @@ public class BlockBehavior : MonoBehaviour
             powerupObj.transform.position = transform.position;
             ArenaManager.Instance().SetGridComponent(transform.position, ArenaManager.GridComponent.PowerUp);
         }
-
-        RemoveBlock();
     }
 
     public void RemoveBlock()
     {
-        ArenaManager.Instance().SetGridComponent(transform.position, ArenaManager.GridComponent.Empty);
+        ArenaManager.Instance().SetGridComponent(transform.position, ArenaManager.GridComponent.Free);
         Destroy(gameObject);
     }
 

@@ -316,7 +316,7 @@ public class HUDState : IBDMenu
  
 public class MainMenuState : IBDMenu 
 {
-	public override MenuManager.Menu MenuType { get { return MenuManager.Menu.Main; } }
+	public override MenuManager.Menu MenuType { get { return MenuManager.Menu.StartScreen; } }
     public Text topScore;
     public GameObject pushNotifications;
 	public CanvasRenderer showAd;
@@ -675,7 +675,7 @@ public class PauseScreenScript : IBDMenu
 
     public override void Init()
     {
-        timeLeft = 5f;
+        timeLeft = 3f;
         GetComponent<Canvas>().enabled = true;
 		// With timeScale at 0, scaled time stops, so the countdown uses unscaledDeltaTime.
 		Time.timeScale = 0;

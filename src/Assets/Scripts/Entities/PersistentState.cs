@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using EntityLibrary;
+using static EntityLibrary;
 using U3DXT.iOS.Native;
 using UnityEngine;
 
