@@ -5,9 +5,9 @@ using UnityEngine;
 
 /// <summary>
 /// Plays rounds. Each builds the arena and brings the human's player and the opponents in, alive. Classic and
-/// Multiplayer rounds have a time limit; in Survival, blocks fall from the sky and a killed opponent goes on as a
-/// ghost. A round is won when the human is the last one alive (an area cleared, which raises the top score), and
-/// lost when the human dies or the time runs out; then RoundFinished shows, and after it the next round or the menu.
+/// Multiplayer rounds have a time limit; in Survival, blocks fall from the sky, a killed opponent goes on as a
+/// ghost, and the round lasts until the human dies. A round is won when the human is the last one alive (an area
+/// cleared, which raises the top score), and lost when the human dies or the time runs out; then RoundFinished shows, and after it the next round or the menu.
 /// </summary>
 public class RoundManager : MonoBehaviour
 {
@@ -158,7 +158,7 @@ public class RoundManager : MonoBehaviour
         {
             EndRound(false);
         }
-        else if (players.Count > 1 && !opponentsAlive)
+        else if (gameplayType != GameplayType.Survival && players.Count > 1 && !opponentsAlive)
         {
             EndRound(true);
         }
