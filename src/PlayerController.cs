@@ -235,11 +235,20 @@ public class PlayerController : IPlayerController
         {
             return;
         }
+        PlantBomb(cell, GetBombPower());
+        NetworkManager.Instance.SendPlantedBomb(cell, GetBombPower());
+    }
+
+    /// <summary>
+    /// Plants a bomb of the given power on a cell for this player, e.g. one that another program's player planted.
+    /// </summary>
+    public void PlantBomb(Vector3 cell, float power)
+    {
         GameObject g = Instantiate(bombPrefab, cell, Quaternion.identity);
         g.transform.SetParent(ArenaManager.Instance().blocksRoot, true);
         BombBehaviour bomb = g.GetComponent<BombBehaviour>();
         bomb.player = this;
-        bomb.bombMagnitude = GetBombPower();
+        bomb.bombMagnitude = power;
         bomb.list = AIManager.Instance().bombs;
         bomb.list.Add(bomb);
         bombs.Add(bomb);

@@ -5,8 +5,9 @@ using UnityEngine;
 
 /// <summary>
 /// Plays rounds. Each builds the arena and brings the human's player and the opponents in, alive. Classic and
-/// Multiplayer rounds have a time limit; in Survival, blocks fall from the sky, a killed opponent goes on as a
-/// ghost, and the round lasts until the human dies. A round is won when the human is the last one alive (an area
+/// Multiplayer rounds have a time limit; in Survival and Multiplayer (where the room's opener drops them for both),
+/// blocks fall from the sky. In Survival a killed opponent goes on as a ghost, and the round lasts until the human
+/// dies. A round is won when the human is the last one alive (an area
 /// cleared, which raises the top score), and lost when the human dies or the time runs out; then RoundFinished shows, and after it the next round or the menu.
 /// </summary>
 public class RoundManager : MonoBehaviour
@@ -139,9 +140,12 @@ public class RoundManager : MonoBehaviour
         {
             return;
         }
-        if (gameplayType == GameplayType.Survival)
+        if (gameplayType == GameplayType.Survival || (gameplayType == GameplayType.Multiplayer && human.GetNumber() == 0))
         {
             DropBlocks();
+        }
+        if (gameplayType == GameplayType.Survival)
+        {
             TurnDeadIntoGhosts();
         }
         else
@@ -174,7 +178,7 @@ public class RoundManager : MonoBehaviour
         List<float[]> cells = new List<float[]>();
         ArenaManager.Instance().GetWalkablePositions(human.transform.position, cells, false);
         float[] cell = cells[Random.Range(0, cells.Count)];
-        ArenaManager.Instance().DropBlock(cell[0], cell[1], ArenaManager.Instance().RandomPowerUp(), Random.value < 0.2f);
+        ArenaManager.Instance().DropBlock(cell[0], cell[1], ArenaManager.Instance().RandomPowerUp(), gameplayType == GameplayType.Survival && Random.value < 0.2f);
     }
 
     private void TurnDeadIntoGhosts()

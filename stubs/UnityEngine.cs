@@ -529,7 +529,7 @@ namespace UnityEngine
             foreach (Component c in Live().Where(Runs)) Send(c, name, args);
         }
 
-        /// <summary>One frame: Start, FixedUpdate steps with triggers, Update, coroutines, LateUpdate, then Destroy.</summary>
+        /// <summary>One frame: Start, FixedUpdate steps with triggers, Update, coroutines, Start, LateUpdate, then Destroy.</summary>
         public static void Frame(float dt = 0.02f)
         {
             Time.frameCount++;
@@ -551,6 +551,7 @@ namespace UnityEngine
                 if (r.owner.destroyed) { coroutines.Remove(r); continue; }
                 if (Time.time >= r.until && !Advance(r)) coroutines.Remove(r);
             }
+            StartAll(); // as in Unity, scripts made during Update start before LateUpdate
             SendToAll("LateUpdate");
             foreach (Object o in destroyQueue.ToList()) DestroyNow(o);
             destroyQueue.Clear();
