@@ -7,13 +7,8 @@ using UnityEngine;
 
 /// <summary>
 /// The host: loads the scene and runs the frame loop at the game's pace (50 frames a second), taking the user's
-/// input from standard input, one line at a time:
-///   Type.Method     a click on a button that calls that public method, e.g. MainMenuState.StartClassicMode
-///   hold KEYS SECS  holds keys (w a s d space) for the human's player, e.g. hold d 0.5
-///   drag DX         drags the mouse DX pixels sideways (the character screen's scroll follows)
-///   wait SECS       lets the game run
-///   pause           the application goes to the background and comes back
-/// After each line it prints one status line; at the end of input the application quits.
+/// input from standard input one line at a time (README.md lists the lines), and printing a status line after each.
+/// At the end of input the application quits.
 /// </summary>
 public static class Program
 {

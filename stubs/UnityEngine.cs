@@ -19,9 +19,6 @@ namespace UnityEngine
         // As in Unity, a destroyed object compares equal to null.
         public static bool operator ==(Object a, Object b) { return Alive(a) || Alive(b) ? ReferenceEquals(a, b) : true; }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public override bool Equals(object o) { return ReferenceEquals(this, o); }
-        public override int GetHashCode() { return base.GetHashCode(); }
-        public override string ToString() { return name; }
 
         public static GameObject Instantiate(GameObject original) { return Engine.Clone(original); }
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
@@ -195,7 +192,6 @@ namespace UnityEngine
     public class Camera : Behaviour { }
     public class Canvas : Behaviour { }
     public class CanvasRenderer : Component { }
-    public class AudioListener : Behaviour { }
 
     public class WaitForSeconds { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
 
@@ -224,8 +220,6 @@ namespace UnityEngine
         public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
         public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1e-10f; }
         public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
-        public override bool Equals(object o) { return o is Vector3 && this == (Vector3)o; }
-        public override int GetHashCode() { return x.GetHashCode() ^ y.GetHashCode() ^ z.GetHashCode(); }
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
         public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
@@ -265,18 +259,11 @@ namespace UnityEngine
             Vector3 f = forward.normalized;
             return Euler(-(float)Math.Asin(f.y) * Mathf.Rad2Deg, Mathf.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0);
         }
+        // Blends along the shorter way and normalizes: close to a spherical blend for the small steps it is used for.
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {
-            float dot = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-            if (dot < 0) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); dot = -dot; }
-            float wa = 1 - t, wb = t;
-            if (dot < 0.9995f)
-            {
-                float th = (float)Math.Acos(dot), s = (float)Math.Sin(th);
-                wa = (float)Math.Sin(wa * th) / s;
-                wb = (float)Math.Sin(wb * th) / s;
-            }
-            Quaternion q = new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
+            float u = 1 - t, v = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w < 0 ? -t : t;
+            Quaternion q = new Quaternion(a.x * u + b.x * v, a.y * u + b.y * v, a.z * u + b.z * v, a.w * u + b.w * v);
             float m = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
             return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
         }
@@ -289,7 +276,6 @@ namespace UnityEngine
         public static Color white { get { return new Color(1, 1, 1); } }
         public static Color black { get { return new Color(0, 0, 0); } }
         public static Color red { get { return new Color(1, 0, 0); } }
-        public override string ToString() { return string.Format("RGBA({0:F2}, {1:F2}, {2:F2}, {3:F2})", r, g, b, a); }
     }
 
     public static class Mathf
@@ -298,7 +284,6 @@ namespace UnityEngine
         public static float Abs(float f) { return Math.Abs(f); }
         public static float Min(float a, float b) { return Math.Min(a, b); }
         public static int Min(int a, int b) { return Math.Min(a, b); }
-        public static float Max(float a, float b) { return Math.Max(a, b); }
         public static int Max(int a, int b) { return Math.Max(a, b); }
         public static float Clamp01(float f) { return Math.Max(0, Math.Min(1, f)); }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
@@ -312,7 +297,6 @@ namespace UnityEngine
         public static int seed { set { r = new System.Random(value); } }
         public static float value { get { return (float)r.NextDouble(); } }
         public static int Range(int min, int max) { return min < max ? r.Next(min, max) : min; }
-        public static float Range(float min, float max) { return min + (max - min) * value; }
     }
 
     public static class Time

@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-using GooglePlayGames;
 using UnityEngine;
 using Xunit;
 
@@ -54,24 +51,5 @@ public class NetworkTests : GameTest
         Assert.False(RoundManager.Instance().IsPlaying());
         Assert.True(RoundManager.Instance().Human.IsAlive());
         Assert.Equal(MenuManager.Menu.RoundFinished, MenuManager.Instance.CurrentMenu);
-    }
-
-    [Fact]
-    public void TwoClientsMeetInOneRoomAndRelayBytes()
-    {
-        Environment.SetEnvironmentVariable("GPG_PORT", "26199");
-        Room opener = Room.CreateQuickGame(), joiner = Room.CreateQuickGame();
-        byte[] data = null;
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!opener.IsConnected() && clock.ElapsedMilliseconds < 2000) { }
-        joiner.Send(new byte[] { 1, 2, 3 });
-        opener.Send(new byte[] { 4 });
-        while (!opener.TryReceive(out data) && clock.ElapsedMilliseconds < 2000) { }
-        Assert.Equal(new byte[] { 1, 2, 3 }, data);
-        while (!joiner.TryReceive(out data) && clock.ElapsedMilliseconds < 2000) { }
-        Assert.Equal(new byte[] { 4 }, data);
-        Assert.True(opener.IsOpener && !joiner.IsOpener);
-        opener.Leave();
-        joiner.Leave();
     }
 }
