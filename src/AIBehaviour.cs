@@ -90,7 +90,7 @@ public class AIBehaviour : CallbackHandler {
 
     /// <summary>
     /// Path requests are asynchronous; the state stays Searching until this callback runs, and a
-    /// failed path leaves it Searching with no retry from here.
+    /// failed path returns it to Idle to choose again.
     /// </summary>
     public void OnPathComplete(Path p) {
         if (!p.error) {
@@ -109,6 +109,8 @@ public class AIBehaviour : CallbackHandler {
                 ClearWalkableMarkerPositions();
             }
             state = State.Moving;
+        } else {
+            state = State.Idle;
         }
     }
 

@@ -60,7 +60,7 @@ namespace Pathfinding
             Path path = new Path { error = !previous.ContainsKey(to) };
             for (var c = to; !path.error; c = previous[c])
             {
-                path.vectorPath.Insert(0, new Vector3(c.Item1, start.y, c.Item2));
+                path.vectorPath.Insert(0, c == from ? start : new Vector3(c.Item1, start.y, c.Item2));
                 if (c == from) break;
             }
             return path;
