@@ -133,9 +133,6 @@ public static class Scene
         HUDState hud = Menu<HUDState>("HUD");
         hud.hud = Obj("HUDCanvas", hud.transform).AddComponent<Canvas>();
         hud.menuShortcut = Obj("MenuButton", hud.transform).AddComponent<CanvasRenderer>();
-        hud.debugMenuShortcut = Obj("DebugButton", hud.transform).AddComponent<CanvasRenderer>();
-        hud.gameTitle = Obj("Title", hud.transform).AddComponent<CanvasRenderer>();
-        hud.everyPlay = Obj("Replay", hud.transform).AddComponent<CanvasRenderer>();
         hud.roundTimer = Label("Timer", hud.transform);
         hud.Gold = Label("Gold", hud.transform);
         hud.Points = Label("Points", hud.transform);
@@ -143,7 +140,6 @@ public static class Scene
 
         MainMenuState main = Menu<MainMenuState>("MainMenu");
         main.topScore = Label("TopScore", main.transform);
-        main.pushNotifications = Obj("PushNotifications", main.transform);
         main.showAd = Obj("EarnGold", main.transform, typeof(Button)).AddComponent<CanvasRenderer>();
         Obj("EarnGoldText", main.showAd.transform, typeof(Text));
 
