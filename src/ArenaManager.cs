@@ -162,7 +162,6 @@ public class ArenaManager : MonoBehaviour
     {
         GameObject g = Instantiate(blockPrefab, new Vector3(x, 8.5f, z), Quaternion.identity);
         g.transform.SetParent(blocksRoot, true);
-        NetworkManager.Instance.SendSpawnBlock(x, z, powerup);
         BlockBehavior block = g.GetComponent<BlockBehavior>();
         block.powerup = powerup;
         block.isUnbreakable = unbreakable;

@@ -20,7 +20,6 @@ public class NetworkManager : MonoBehaviour
     private static NetworkManager instance;
     private GoogleRealtime realtime;
     private bool playing;
-    private bool receiving;
     private PlayerController networkPlayer;
     private Vector3 networkCell;
 
@@ -129,9 +128,7 @@ public class NetworkManager : MonoBehaviour
         }
         else if (message is SpawnBlock block)
         {
-            receiving = true;
             ArenaManager.Instance().DropBlock(block.x, block.z, (ArenaManager.PowerUp)block.powerUp, false);
-            receiving = false;
         }
     }
 
@@ -179,7 +176,7 @@ public class NetworkManager : MonoBehaviour
     /// </summary>
     public void SendSpawnBlock(float x, float z, ArenaManager.PowerUp powerup)
     {
-        if (playing && !receiving)
+        if (playing)
         {
             realtime.SendMessageToAll(Encode(new SpawnBlock { type = SpawnBlockType, powerUp = (byte)powerup, x = x, z = z }));
         }

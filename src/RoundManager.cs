@@ -178,7 +178,9 @@ public class RoundManager : MonoBehaviour
         List<float[]> cells = new List<float[]>();
         ArenaManager.Instance().GetWalkablePositions(human.transform.position, cells, false);
         float[] cell = cells[Random.Range(0, cells.Count)];
-        ArenaManager.Instance().DropBlock(cell[0], cell[1], ArenaManager.Instance().RandomPowerUp(), gameplayType == GameplayType.Survival && Random.value < 0.2f);
+        ArenaManager.PowerUp powerup = ArenaManager.Instance().RandomPowerUp();
+        ArenaManager.Instance().DropBlock(cell[0], cell[1], powerup, gameplayType == GameplayType.Survival && Random.value < 0.2f);
+        NetworkManager.Instance.SendSpawnBlock(cell[0], cell[1], powerup);
     }
 
     private void TurnDeadIntoGhosts()
