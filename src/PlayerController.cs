@@ -215,8 +215,8 @@ public class PlayerController : IPlayerController
             for (int z = Mathf.RoundToInt(to.z - HalfSize); z <= Mathf.RoundToInt(to.z + HalfSize); z++)
             {
                 bool touched = Mathf.Abs(from.x - x) < 0.5f + HalfSize && Mathf.Abs(from.z - z) < 0.5f + HalfSize;
-                if (!touched && ArenaManager.Instance().GetGridComponent(new Vector3(x, 0, z)) != ArenaManager.GridComponent.Free
-                    && ArenaManager.Instance().GetGridComponent(new Vector3(x, 0, z)) != ArenaManager.GridComponent.PowerUp)
+                ArenaManager.GridComponent cell = ArenaManager.Instance().GetGridComponent(new Vector3(x, 0, z));
+                if (!touched && cell != ArenaManager.GridComponent.Free && cell != ArenaManager.GridComponent.PowerUp)
                 {
                     return true;
                 }
