@@ -444,6 +444,7 @@ public class MenuManager : MonoBehaviour
 			if(instanceArray.Length > 1)
 			{
 				DestroyImmediate(this.gameObject);
+				return;
 			}
 		}
 
@@ -487,6 +488,7 @@ public class MenuManager : MonoBehaviour
             }
         }
         CurrentMenu = menu;
+        EventSystem.current.sendNavigationEvents = true;
         if(_curMenu.GetComponentInChildren<Camera>() != null)
         {
         _curMenu.GetComponentInChildren<Camera>().enabled = true;            
@@ -496,7 +498,7 @@ public class MenuManager : MonoBehaviour
     public void ShowNoneMenu()
     {
 		ShowMenu(Menu.HUD);
-		EventSystem.current.sendNavigationEvents = !EventSystem.current.sendNavigationEvents;
+		EventSystem.current.sendNavigationEvents = false;
     }
 
 	public void ShowMainMenu()

@@ -119,7 +119,7 @@ public class ModelController : MonoBehaviour {
     }
 
     private void SetAnimationSpeed(float speed) {
-        // Multiplied by timeScale so animation follows slow motion or pause.
-        animator.speed = speed * Time.timeScale;
+        // The animator runs on scaled time, so it already follows slow motion and pause.
+        animator.speed = speed;
     }
 }

@@ -142,5 +142,11 @@ public class AITests : GameTest
         List<float[]> cells = new List<float[]>();
         arena.GetWalkablePositions(ai.transform.position, cells, false);
         Assert.Equal(new Vector3(13, 0, 3), aim.GetBestBombPosition(ai.gameObject, cells, 1, false));
+
+        // A path that fails sends the opponent back to Idle to choose again.
+        AIBehaviour brain = ai.GetComponent<AIBehaviour>();
+        brain.state = AIBehaviour.State.Searching;
+        brain.OnPathComplete(new Pathfinding.Path { error = true });
+        Assert.Equal(AIBehaviour.State.Idle, brain.state);
     }
 }
