@@ -79,6 +79,6 @@ public class GameManager : MonoBehaviour
     {
         MenuManager.Instance.ShowPauseScreen();
         yield return new WaitForSeconds(0.01f);
-        MenuManager.Instance.ShowHUD();
+        MenuManager.Instance.ShowNoneMenu();
     }
 }

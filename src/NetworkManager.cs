@@ -67,7 +67,7 @@ public class NetworkManager : MonoBehaviour
 
     private void StartRound(int seed, int humanNumber)
     {
-        MenuManager.Instance.ShowHUD();
+        MenuManager.Instance.ShowNoneMenu();
         RoundManager.Instance().InitMultiplayerRound(seed, humanNumber);
         playing = true;
         PlayerController human = RoundManager.Instance().Human;

@@ -228,7 +228,7 @@ public class RoundManager : MonoBehaviour
         yield return new WaitForSeconds(finishedTime);
         if (won && gameplayType != GameplayType.Multiplayer)
         {
-            MenuManager.Instance.ShowHUD();
+            MenuManager.Instance.ShowNoneMenu();
             InitNextRound();
         }
         else
