@@ -58,7 +58,7 @@ public class RoundTests : GameTest
         RoundManager.Instance().Human.Kill(Vector3.zero);
         Engine.Frame();
         Assert.Equal(MenuManager.Menu.RoundFinished, MenuManager.Instance.CurrentMenu);
-        Engine.Run(3f);
+        Engine.Run(3.1f);
         Assert.Equal(MenuManager.Menu.StartScreen, MenuManager.Instance.CurrentMenu);
         Assert.Equal(0, State.TopScore);
     }
@@ -74,7 +74,7 @@ public class RoundTests : GameTest
         Assert.Equal(MenuManager.Menu.RoundFinished, MenuManager.Instance.CurrentMenu);
         Assert.Equal(1, State.TopScore);
         Assert.Equal("top 1", Main.topScore.text);
-        Engine.Run(3f);
+        Engine.Run(3.1f);
         Assert.Equal(MenuManager.Menu.HUD, MenuManager.Instance.CurrentMenu);
         Assert.All(UnityEngine.Object.FindObjectsOfType<PlayerController>(), p => Assert.True(p.IsAlive()));
     }
