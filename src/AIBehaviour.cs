@@ -55,7 +55,7 @@ public class AIBehaviour : CallbackHandler {
         timer = new Timer(0.2f + (UnityEngine.Random.value * 0.25f));
 
         Transform markerParent = new GameObject("MarkerParent[" + this.gameObject.name + "]").transform;
-        markerParent.transform.SetParent(ArenaManager.Instance().playersRoot.transform, false);
+        markerParent.SetParent(ArenaManager.Instance().playersRoot.transform, false);
         mMarker = ((GameObject)Object.Instantiate(markerPrefab, transform.position, Quaternion.identity)).transform;
         mMarker.name = "MarkerObject[" + this.gameObject.name + "]";
         mMarker.parent = markerParent;
@@ -102,7 +102,7 @@ public class AIBehaviour : CallbackHandler {
                 // Markers are stacked 0.25 apart by player number so end points of different
                 // players do not overlap.
                 pos.y = 1.5f + (playerController.GetNumber() * 0.25f);
-                mMarker.renderer.renderer.enabled = true;
+                mMarker.renderer.enabled = true;
                 mMarker.position = pos;
                 SetWalkableMarkerPositions();
             } else {
@@ -178,7 +178,7 @@ public class AIBehaviour : CallbackHandler {
                         targetPos = aiManager.GetSafestPosition(transform.position, posList, 3);
                         seeker.StartPath(transform.position, targetPos, OnPathComplete);
                         action = Action.None;
-                        PrintMsg("" + this.gameObject.name + ".safePosition: " + GetPosString(targetPos) + "\nposList: " + GetPosListString());
+                        PrintMsg(this.gameObject.name + ".safePosition: " + GetPosString(targetPos) + "\nposList: " + GetPosListString());
                     } else {
                         float[] powerupPosition = aiManager.GetClosestWalkablePowerUp(this.transform, posList, playerController.verboseOutput);
 
@@ -186,12 +186,12 @@ public class AIBehaviour : CallbackHandler {
                             targetPos = new Vector3(powerupPosition[0], 0, powerupPosition[1]);
                             seeker.StartPath(transform.position, targetPos, OnPathComplete);
                             action = Action.Collect;
-                            PrintMsg("" + this.gameObject.name + ".powerupPosition: " + GetPosString(targetPos));
+                            PrintMsg(this.gameObject.name + ".powerupPosition: " + GetPosString(targetPos));
                         } else if (playerController.CanPlantBomb()) {
                             targetPos = aiManager.GetBestBombPosition(this.gameObject, posList, playerController.GetBombPower(), playerController.verboseOutput);
                             seeker.StartPath(transform.position, targetPos, OnPathComplete);
                             action = Action.Plant;
-                            PrintMsg("" + this.gameObject.name + ".bombPosition: " + GetPosString(targetPos));
+                            PrintMsg(this.gameObject.name + ".bombPosition: " + GetPosString(targetPos));
                         } else {
                             timer.Reset();
                             break;
