@@ -125,7 +125,7 @@ public class BombBehaviour : MonoBehaviour {
         // needed so triggers fire on objects that have no rigidbody.
         foreach (GameObject g in blastPoints) {
             TriggerCallback script = g.AddComponent<TriggerCallback>();
-            script.SetCallback(new TriggerCallback.Callback(Callback));
+            script.SetCallback(Callback);
             BoxCollider box = g.AddComponent<BoxCollider>();
             box.isTrigger = true;
             box.size = new Vector3(0.5f, 0.5f, 0.5f);

@@ -806,7 +806,7 @@ public class RandomCharMenu : IBDMenu
 
         foreach (GameObject gO in blastPoints)
         {
-            var bC = gO.AddComponent<BoxCollider>() as BoxCollider;
+            var bC = gO.AddComponent<BoxCollider>();
             bC.isTrigger = true;
             bC.size = new Vector3(.5f, .5f, .5f);
             gO.transform.position = transform.position;
@@ -897,7 +897,7 @@ public class RandomPrizeMenu : IBDMenu
 
         foreach (GameObject gO in blastPoints)
         {
-            var bC = gO.AddComponent<BoxCollider>() as BoxCollider;
+            var bC = gO.AddComponent<BoxCollider>();
             bC.isTrigger = true;
             bC.size = new Vector3(.5f, .5f, .5f);
             gO.transform.position = transform.position;
