@@ -69,9 +69,8 @@ public class ModelController : MonoBehaviour {
                 moveRatio = moveRatio * 0.9f;
             }
             if (movement.magnitude > 0.1f) {
-                // 57.2957795 converts radians to degrees; Atan2(x, z) gives the heading about the
-                // y axis.
-                Vector3 turnAngle = new Vector3(0, (Mathf.Atan2(movement.x, movement.z) * 57.2957795f), 0);
+                // Atan2(x, z) gives the heading about the y axis.
+                Vector3 turnAngle = new Vector3(0, Mathf.Atan2(movement.x, movement.z) * Mathf.Rad2Deg, 0);
                 root.rotation = Quaternion.Slerp(root.rotation, Quaternion.Euler(turnAngle), 0.1f);
             }
         } else {
